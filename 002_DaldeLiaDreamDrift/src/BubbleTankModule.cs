@@ -150,6 +150,8 @@ namespace DaldeLia.DreamDrift
                 // the bottom at a new X.
                 if (jellies[i].Y < -70) { jellies[i].Y = H + 60; jellies[i].X = (float)(Rng.NextDouble() * W); }
             }
+
+            for (int i = 0; i < weeds.Length; i++) weeds[i].phase += dt * 1.3f;
         }
 
         void DrawFish(Graphics g, Fish f)
