@@ -158,7 +158,7 @@ namespace DaldeLia.MoonParade {
         }
 
         // A slow, silent airship drifting across.
-        private void DrawAirship(Graphics g, float time) {
+        private void DrawAirship(Graphics g, double time) {
             float base2 = H * 0.30f + (float)Math.Sin(shipBob) * 22f;
             // The ship's x is its envelope centre; every part is positioned in fixed pixels from
             // it and does not scale with the screen.
@@ -186,7 +186,7 @@ namespace DaldeLia.MoonParade {
                 g.DrawLine(rope, cx + 50f, y + 20f, cx + 28f, y + 34f);
             }
             // spinning propeller at the envelope's end
-            float spinAngle = time * 18f;
+            double spinAngle = time * 18f;
             using (Pen blade = new Pen(Color.FromArgb(200, 180, 140), 5f)) {
                 float bx = cx + 92f;
                 // Both blades scale with sin or cos of the same angle, which makes a spinning
@@ -215,7 +215,7 @@ namespace DaldeLia.MoonParade {
                 foreach (Cloud c in clouds) if (c.depth == depth) DrawGearCloud(g, c);
             }
             // airship crossing
-            float time = Environment.TickCount / 1000f;
+            double time = (uint)Environment.TickCount / 1000.0;
             if (shipActive) DrawAirship(g, time);
 
             Fx.Vignette(g, W, H, 90);

@@ -25,7 +25,7 @@ namespace DaldeLia.MoonParade {
                 stars[i].y = (float)rng.NextDouble() * (h * 0.75f);
                 stars[i].s = 2f + (float)rng.NextDouble() * 4f;
                 // tw starts as a whole number in 0..254 and is then advanced as a float phase that
-                // wraps at 510.
+                // wraps at 160π.
                 stars[i].tw = rng.Next(255);
                 stars[i].twSpeed = 30f + (float)rng.NextDouble() * 90f;
             }
@@ -62,9 +62,9 @@ namespace DaldeLia.MoonParade {
             }
             for (int i = 0; i < stars.Length; i++) {
                 stars[i].tw += stars[i].twSpeed * dt;
-                // The wrap keeps tw bounded. At the 0.05 scale used in Draw, 510 is about 25.5
-                // radians, so the sine is not continuous across the wrap.
-                if (stars[i].tw > 510f) stars[i].tw -= 510f;
+                // The wrap keeps tw bounded. At the 0.05 scale used in Draw, 160π is 8π radians,
+                // so the sine is continuous across the wrap.
+                if (stars[i].tw > 160f * (float)Math.PI) stars[i].tw -= 160f * (float)Math.PI;
             }
             shootT -= dt;
             if (shootT <= 0f) {
@@ -85,7 +85,7 @@ namespace DaldeLia.MoonParade {
             }
         }
 
-        private void DrawLantern(Graphics g, Lantern l, float time) {
+        private void DrawLantern(Graphics g, Lantern l, double time) {
             // The sway is only an offset from x at draw time; x itself never changes, so a lantern
             // rises along a fixed column.
             float sway = (float)Math.Sin(l.phase) * l.swayAmp;
@@ -195,7 +195,7 @@ namespace DaldeLia.MoonParade {
                 }
             }
             // lanterns
-            float time = Environment.TickCount / 1000f;
+            double time = (uint)Environment.TickCount / 1000.0;
             // The lanterns are drawn after the ridges and the moon, so they float in front of
             // both.
             foreach (Lantern l in lanterns) DrawLantern(g, l, time);

@@ -148,7 +148,7 @@ namespace DaldeLia.DreamDrift
                 jellies[i].X += (float)(Math.Sin(jellies[i].phase * 0.7) * 14) * dt;
                 // A jelly wraps only after its tendrils have left the top, then comes back below
                 // the bottom at a new X.
-                if (jellies[i].Y < -70) { jellies[i].Y = H + 60; jellies[i].X = (float)(Rng.NextDouble() * W); }
+                if (jellies[i].Y < -70 * jellies[i].size) { jellies[i].Y = H + 60; jellies[i].X = (float)(Rng.NextDouble() * W); }
             }
 
             for (int i = 0; i < weeds.Length; i++) weeds[i].phase += dt * 1.3f;

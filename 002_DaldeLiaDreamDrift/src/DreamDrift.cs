@@ -200,8 +200,11 @@ namespace DaldeLia.DreamDrift
             using (SolidBrush b = new SolidBrush(DrawingHelpers.WithAlpha(Color.FromArgb(200, 210, 255), 18)))
                 g.FillEllipse(b, moonX - 70, moonY - 70, 140, 140);
             g.FillEllipse(Brushes.PaleGoldenrod, moonX - 30, moonY - 30, 60, 60);
-            g.FillEllipse(new SolidBrush(Color.FromArgb(210, 200, 160)), moonX - 18, moonY - 12, 14, 14);
-            g.FillEllipse(new SolidBrush(Color.FromArgb(210, 200, 160)), moonX + 4, moonY + 8, 10, 10);
+            using (SolidBrush cb = new SolidBrush(Color.FromArgb(210, 200, 160)))
+            {
+                g.FillEllipse(cb, moonX - 18, moonY - 12, 14, 14);
+                g.FillEllipse(cb, moonX + 4, moonY + 8, 10, 10);
+            }
 
             // skyline silhouette (big polygon)
             using (SolidBrush b = new SolidBrush(Color.FromArgb(10, 12, 26)))
@@ -490,7 +493,8 @@ namespace DaldeLia.DreamDrift
                 // get a cross sparkle.
                 float a = 0.55f + 0.45f * (float)Math.Sin(stars[i].Twinkle);
                 int alpha = (int)(140 * a);
-                g.FillRectangle(new SolidBrush(DrawingHelpers.WithAlpha(Color.White, alpha)), stars[i].x, stars[i].y, 2, 2);
+                using (SolidBrush sb = new SolidBrush(DrawingHelpers.WithAlpha(Color.White, alpha)))
+                    g.FillRectangle(sb, stars[i].x, stars[i].y, 2, 2);
                 if (a > 0.93f)
                 {
                     float cx = stars[i].x + 1, cy = stars[i].y + 1, arm = 7f;
