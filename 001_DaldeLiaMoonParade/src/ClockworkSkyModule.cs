@@ -7,10 +7,10 @@ namespace DaldeLia.MoonParade {
     // painted gear-shaped clouds drifting by, and an airship slowly crossing the skyline.
     internal class ClockworkSkyModule : ParadeModule {
         private struct Cloud { public float x, y, speed, size; public int depth; public float phase; }
-        private struct Star2 { public float x, y, s, tw, twSpeed; }
+        private struct Star { public float x, y, s, tw, twSpeed; }
 
         private Cloud[] clouds;
-        private Star2[] stars;
+        private Star[] stars;
         private float moonAngle;
         private float shipX, shipSpeed, shipBob;
         private bool shipActive;
@@ -19,7 +19,7 @@ namespace DaldeLia.MoonParade {
 
         public override void Init(int w, int h, Random rng) {
             base.Init(w, h, rng);
-            stars = new Star2[90];
+            stars = new Star[90];
             for (int i = 0; i < stars.Length; i++) {
                 stars[i].x = (float)rng.NextDouble() * w;
                 stars[i].y = (float)rng.NextDouble() * (h * 0.7f);
@@ -202,7 +202,7 @@ namespace DaldeLia.MoonParade {
             // sky gradient: deep indigo top -> dusky violet bottom
             Fx.FillVGradient(g, W, H, Color.FromArgb(10, 12, 44), Color.FromArgb(38, 30, 72));
             // stars
-            foreach (Star2 s in stars) {
+            foreach (Star s in stars) {
                 int tw = (int)(127 + 128 * Math.Sin(s.tw * 0.05));
                 Fx.Star(g, s.x, s.y, s.s, tw - 140);
             }

@@ -8,10 +8,10 @@ namespace DaldeLia.MoonParade {
     // shooting star for a bit of zest.
     internal class LanternRiseModule : ParadeModule {
         private struct Lantern { public float x, y, speed, swayAmp, swayFreq, phase, size, hue; }
-        private struct Star2 { public float x, y, s, tw, twSpeed; }
+        private struct Star { public float x, y, s, tw, twSpeed; }
 
         private Lantern[] lanterns;
-        private Star2[] stars;
+        private Star[] stars;
         private float shootT, shootX, shootY, shootVX, shootVY, shootLife;
 
         public override string Name { get { return "Lantern Rise"; } }
@@ -19,7 +19,7 @@ namespace DaldeLia.MoonParade {
         public override void Init(int w, int h, Random rng) {
             base.Init(w, h, rng);
             // Stars stay in the top 75% of the height, above the skyline ridges that start at 78%.
-            stars = new Star2[110];
+            stars = new Star[110];
             for (int i = 0; i < stars.Length; i++) {
                 stars[i].x = (float)rng.NextDouble() * w;
                 stars[i].y = (float)rng.NextDouble() * (h * 0.75f);
@@ -142,7 +142,7 @@ namespace DaldeLia.MoonParade {
             // sky gradient: deep indigo at top -> dark teal at bottom
             Fx.FillVGradient(g, W, H, Color.FromArgb(12, 10, 40), Color.FromArgb(28, 60, 70));
             // stars
-            foreach (Star2 s in stars) {
+            foreach (Star s in stars) {
                 // tw runs from -1 to 255. After the -140 offset, Fx.Star gets -141..115, so the
                 // final alpha is 60..255.
                 int tw = (int)(127 + 128 * Math.Sin(s.tw * 0.05));

@@ -314,7 +314,7 @@ namespace DaldeLia.DreamDrift
             public float legPhase;
             public float blinkT;
         }
-        struct Star2 { public float x, y, Twinkle; }
+        struct Star { public float x, y, Twinkle; }
         struct Cloud { public float x, y, speed, scale, alpha; }
 
         static readonly Color[] Coats = new Color[] {
@@ -323,7 +323,7 @@ namespace DaldeLia.DreamDrift
         };
 
         Llama[] herd;
-        Star2[] stars;
+        Star[] stars;
         Cloud[] clouds;
         float moonX, moonY;
         float aurPhase;
@@ -338,7 +338,7 @@ namespace DaldeLia.DreamDrift
             base.Init(w, h, rng);
             herd = new Llama[6];
             for (int i = 0; i < herd.Length; i++) ResetLlama(i, true);
-            stars = new Star2[130];
+            stars = new Star[130];
             for (int i = 0; i < stars.Length; i++)
             {
                 stars[i].x = (float)(rng.NextDouble() * w);
