@@ -159,10 +159,9 @@ namespace DaldeLia.MoonParade {
 
         // A slow, silent airship drifting across.
         private void DrawAirship(Graphics g, double time) {
-            float base2 = H * 0.30f + (float)Math.Sin(shipBob) * 22f;
             // The ship's x is its envelope centre; every part is positioned in fixed pixels from
             // it and does not scale with the screen.
-            float cx = shipX + 0, y = base2;
+            float cx = shipX, y = H * 0.30f + (float)Math.Sin(shipBob) * 22f;
             // envelope
             using (GraphicsPath gp = new GraphicsPath()) {
                 gp.AddEllipse(cx - 90f, y - 34f, 180f, 68f);

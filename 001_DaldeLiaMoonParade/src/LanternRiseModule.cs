@@ -164,18 +164,18 @@ namespace DaldeLia.MoonParade {
             for (int layer = 0; layer < 2; layer++) {
                 // Layer 0 sits at 78% of the height and layer 1 at 87%; layer 1 is drawn second,
                 // so it is the nearer, darker ridge.
-                float base2 = H * (0.78f + layer * 0.09f);
+                float ridgeY = H * (0.78f + layer * 0.09f);
                 Color col = layer == 0 ? Color.FromArgb(18, 22, 55) : Color.FromArgb(10, 14, 36);
                 using (SolidBrush sb = new SolidBrush(col)) {
                     PointF[] poly = new PointF[9];
                     poly[0] = new PointF(0, H);
-                    poly[1] = new PointF(0, base2);
+                    poly[1] = new PointF(0, ridgeY);
                     for (int i = 0; i < 6; i++) {
                         float px = W * (i + 1) / 7f;
                         // The peak height is 20 + ((i·37 + layer·53) mod 70), giving 20..89 units
                         // scaled by H/400. For example, with i = 2 and layer 0 the value is 20 +
                         // 74 mod 70 = 24, which is 24 px when H = 400.
-                        float py = base2 - (20 + (i * 37 + layer * 53) % 70) * (H / 400f);
+                        float py = ridgeY - (20 + (i * 37 + layer * 53) % 70) * (H / 400f);
                         poly[2 + i] = new PointF(px, py);
                     }
                     poly[8] = new PointF(W, H);

@@ -257,12 +257,12 @@ namespace DaldeLia.DreamDrift
             }
 
             // rain streaks
-            float w05 = wind * 0.03f;
+            float windLean = wind * 0.03f;
             using (Pen p = new Pen(DrawingHelpers.WithAlpha(Color.FromArgb(150, 180, 230), 105), 1.5f))
                 for (int i = 0; i < drops.Length; i++)
                 {
                     // The tail trails up from the drop and leans slightly with the wind.
-                    g.DrawLine(p, drops[i].x, drops[i].y, drops[i].x - w05 * drops[i].len * 0.05f, drops[i].y - drops[i].len);
+                    g.DrawLine(p, drops[i].x, drops[i].y, drops[i].x - windLean * drops[i].len * 0.05f, drops[i].y - drops[i].len);
                 }
 
             // water surface
@@ -447,15 +447,15 @@ namespace DaldeLia.DreamDrift
                 // nostril
                 g.FillRectangle(tb, nx + (d > 0 ? 4 : -6) * s, y - 20 * s, 4 * s, 8 * s);
                 // eye
-                float ex2 = nx + (d > 0 ? 8 : -2) * s;
+                float eyeX = nx + (d > 0 ? 8 : -2) * s;
                 if (l.blinkT < 0)
                 {
-                    using (Pen p = new Pen(Color.Black, 2 * s)) g.DrawLine(p, ex2 - 2 * s, y - 30 * s, ex2 + 2 * s, y - 30 * s);
+                    using (Pen p = new Pen(Color.Black, 2 * s)) g.DrawLine(p, eyeX - 2 * s, y - 30 * s, eyeX + 2 * s, y - 30 * s);
                 }
                 else
                 {
-                    g.FillEllipse(Brushes.Black, ex2 - 1.5f * s, y - 31 * s, 3 * s, 3 * s);
-                    g.FillEllipse(Brushes.White, ex2 - 1.5f * s, y - 31.8f * s, 1.4f * s, 1.4f * s);
+                    g.FillEllipse(Brushes.Black, eyeX - 1.5f * s, y - 31 * s, 3 * s, 3 * s);
+                    g.FillEllipse(Brushes.White, eyeX - 1.5f * s, y - 31.8f * s, 1.4f * s, 1.4f * s);
                 }
             }
         }
