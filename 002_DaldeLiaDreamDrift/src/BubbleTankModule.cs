@@ -13,14 +13,14 @@ namespace DaldeLia.DreamDrift
     {
         struct Fish
         {
-            public float X, Y, VelocityX, size; public int dir;
-            public Color body, FinColor;
+            public float x, y, speed, size; public int dir;
+            public Color body, fin;
             public float wiggle, wiggleSpeed;
             public float turnT;
         }
-        struct Bubble { public float X, Y, Radius, speed, Wobble; }
-        struct Weed { public float X, Height, phase; public float segs; }
-        struct Jelly { public float X, Y, size, speed, phase; }
+        struct Bubble { public float x, y, radius, speed, wobble; }
+        struct Weed { public float x, height, phase; public float segs; }
+        struct Jelly { public float x, y, size, speed, phase; }
 
         /// <summary>
         /// Seven colours for seven fish, so each fish gets its own colour.
@@ -47,16 +47,16 @@ namespace DaldeLia.DreamDrift
             fish = new Fish[7];
             for (int i = 0; i < fish.Length; i++)
             {
-                fish[i].X = (float)(rng.NextDouble() * w);
+                fish[i].x = (float)(rng.NextDouble() * w);
                 // Fish start between 15% and 75% of the height; turns later clamp them to
                 // 12%..78%.
-                fish[i].Y = (float)(h * 0.15 + rng.NextDouble() * h * 0.6);
+                fish[i].y = (float)(h * 0.15 + rng.NextDouble() * h * 0.6);
                 fish[i].dir = rng.NextDouble() < 0.5 ? 1 : -1;
-                fish[i].VelocityX = 30f + (float)(rng.NextDouble() * 55);
+                fish[i].speed = 30f + (float)(rng.NextDouble() * 55);
                 fish[i].size = 0.7f + (float)(rng.NextDouble() * 0.9);
                 Color b = FishBodies[i % FishBodies.Length];
                 fish[i].body = b;
-                fish[i].FinColor = DrawingHelpers.Lerp(b, Color.White, 0.35f);
+                fish[i].fin = DrawingHelpers.Lerp(b, Color.White, 0.35f);
                 fish[i].wiggle = (float)(rng.NextDouble() * 6.28);
                 fish[i].wiggleSpeed = 5f + (float)(rng.NextDouble() * 4);
                 fish[i].turnT = 4f + (float)(rng.NextDouble() * 10);
@@ -70,8 +70,8 @@ namespace DaldeLia.DreamDrift
             {
                 // Weeds are spread evenly from 6% to 94% of the width and jittered by up to 15 px.
                 // This divides by weeds.Length - 1, so it needs at least two weeds.
-                weeds[i].X = w * (0.06f + (0.88f * i) / (weeds.Length - 1)) + (float)((rng.NextDouble() - 0.5) * 30);
-                weeds[i].Height = (float)(h * (0.18 + rng.NextDouble() * 0.22));
+                weeds[i].x = w * (0.06f + (0.88f * i) / (weeds.Length - 1)) + (float)((rng.NextDouble() - 0.5) * 30);
+                weeds[i].height = (float)(h * (0.18 + rng.NextDouble() * 0.22));
                 weeds[i].phase = (float)(rng.NextDouble() * 6.28);
                 // segs is a float so t = s / segs gives a fractional step when drawing; 7 gives 8
                 // points.
@@ -84,8 +84,8 @@ namespace DaldeLia.DreamDrift
             jellies = new Jelly[3];
             for (int i = 0; i < jellies.Length; i++)
             {
-                jellies[i].X = (float)(rng.NextDouble() * w);
-                jellies[i].Y = (float)(rng.NextDouble() * h);
+                jellies[i].x = (float)(rng.NextDouble() * w);
+                jellies[i].y = (float)(rng.NextDouble() * h);
                 jellies[i].size = 0.7f + (float)(rng.NextDouble() * 0.8);
                 jellies[i].speed = 10f + (float)(rng.NextDouble() * 16);
                 jellies[i].phase = (float)(rng.NextDouble() * 6.28);
@@ -96,13 +96,13 @@ namespace DaldeLia.DreamDrift
 
         void ResetBubble(int i, bool anywhere)
         {
-            bubbles[i].X = (float)(Rng.NextDouble() * W);
+            bubbles[i].x = (float)(Rng.NextDouble() * W);
             // A respawned bubble starts 10 px below the bottom edge so it comes into view
             // smoothly.
-            bubbles[i].Y = anywhere ? (float)(Rng.NextDouble() * H) : H + 10;
-            bubbles[i].Radius = 2f + (float)(Rng.NextDouble() * 7);
+            bubbles[i].y = anywhere ? (float)(Rng.NextDouble() * H) : H + 10;
+            bubbles[i].radius = 2f + (float)(Rng.NextDouble() * 7);
             bubbles[i].speed = 25f + (float)(Rng.NextDouble() * 55);
-            bubbles[i].Wobble = (float)(Rng.NextDouble() * 6.28);
+            bubbles[i].wobble = (float)(Rng.NextDouble() * 6.28);
         }
 
         public override void Update(float dt, float time)
@@ -111,7 +111,7 @@ namespace DaldeLia.DreamDrift
 
             for (int i = 0; i < fish.Length; i++)
             {
-                fish[i].X += fish[i].dir * fish[i].VelocityX * dt;
+                fish[i].x += fish[i].dir * fish[i].speed * dt;
                 fish[i].wiggle += fish[i].wiggleSpeed * dt;
                 fish[i].turnT -= dt;
                 if (fish[i].turnT <= 0)
@@ -120,35 +120,35 @@ namespace DaldeLia.DreamDrift
                     // When the timer runs out there is a 60% chance the fish turns round, and it
                     // always moves up or down by up to 30 px.
                     if (Rng.NextDouble() < 0.6) fish[i].dir *= -1;        // sometimes turns around
-                    fish[i].Y += (float)((Rng.NextDouble() - 0.5) * 60);  // drifts up or down
-                    if (fish[i].Y < H * 0.12f) fish[i].Y = H * 0.12f;
-                    if (fish[i].Y > H * 0.78f) fish[i].Y = H * 0.78f;
+                    fish[i].y += (float)((Rng.NextDouble() - 0.5) * 60);  // drifts up or down
+                    if (fish[i].y < H * 0.12f) fish[i].y = H * 0.12f;
+                    if (fish[i].y > H * 0.78f) fish[i].y = H * 0.78f;
                 }
                 // The wrap margin scales with size, so the whole fish, tail included, is out of
                 // view before it jumps to the other side.
                 float pad = 60 * fish[i].size;
-                if (fish[i].X > W + pad) fish[i].X = -pad;
-                if (fish[i].X < -pad) fish[i].X = W + pad;
+                if (fish[i].x > W + pad) fish[i].x = -pad;
+                if (fish[i].x < -pad) fish[i].x = W + pad;
             }
 
             for (int i = 0; i < bubbles.Length; i++)
             {
-                bubbles[i].Y -= bubbles[i].speed * dt;
-                bubbles[i].Wobble += dt * 3;
-                bubbles[i].X += (float)(Math.Sin(bubbles[i].Wobble) * 12) * dt;
+                bubbles[i].y -= bubbles[i].speed * dt;
+                bubbles[i].wobble += dt * 3;
+                bubbles[i].x += (float)(Math.Sin(bubbles[i].wobble) * 12) * dt;
                 // The bubble resets once it is past the top; the margin is more than the largest
                 // radius of 9.
-                if (bubbles[i].Y < -12) ResetBubble(i, false);
+                if (bubbles[i].y < -12) ResetBubble(i, false);
             }
 
             for (int i = 0; i < jellies.Length; i++)
             {
-                jellies[i].Y -= jellies[i].speed * dt;
+                jellies[i].y -= jellies[i].speed * dt;
                 jellies[i].phase += dt * 2.1f;
-                jellies[i].X += (float)(Math.Sin(jellies[i].phase * 0.7) * 14) * dt;
+                jellies[i].x += (float)(Math.Sin(jellies[i].phase * 0.7) * 14) * dt;
                 // A jelly wraps only after its tendrils have left the top, then comes back below
-                // the bottom at a new X.
-                if (jellies[i].Y < -70 * jellies[i].size) { jellies[i].Y = H + 60; jellies[i].X = (float)(Rng.NextDouble() * W); }
+                // the bottom at a new x.
+                if (jellies[i].y < -70 * jellies[i].size) { jellies[i].y = H + 60; jellies[i].x = (float)(Rng.NextDouble() * W); }
             }
 
             for (int i = 0; i < weeds.Length; i++) weeds[i].phase += dt * 1.3f;
@@ -161,10 +161,10 @@ namespace DaldeLia.DreamDrift
             float wig = (float)Math.Sin(f.wiggle) * 4 * s;
 
             int d = f.dir; // facing direction
-            float cx = f.X, cy = f.Y;
+            float cx = f.x, cy = f.y;
 
             using (SolidBrush body = new SolidBrush(f.body))
-            using (SolidBrush fin = new SolidBrush(f.FinColor))
+            using (SolidBrush fin = new SolidBrush(f.fin))
             {
                 // Tail fin, behind.
                 PointF[] tail = {
@@ -241,7 +241,7 @@ namespace DaldeLia.DreamDrift
                     // The bend is scaled by t, so the root stays fixed and the tip swings up to 16
                     // px.
                     float bend = (float)Math.Sin(w.phase + t * 2.4) * 16 * t;
-                    pts[s] = new PointF(w.X + bend, baseY - w.Height * t);
+                    pts[s] = new PointF(w.x + bend, baseY - w.height * t);
                 }
                 using (Pen p = new Pen(Color.FromArgb(40, 140, 90), 7))
                     g.DrawCurve(p, pts);
@@ -257,10 +257,10 @@ namespace DaldeLia.DreamDrift
             {
                 Bubble b = bubbles[i];
                 using (Pen p = new Pen(DrawingHelpers.WithAlpha(Color.FromArgb(180, 220, 255), 110), 1.5f))
-                    g.DrawEllipse(p, b.X - b.Radius, b.Y - b.Radius, b.Radius * 2, b.Radius * 2);
+                    g.DrawEllipse(p, b.x - b.radius, b.y - b.radius, b.radius * 2, b.radius * 2);
                 // The shine sits up and left of the centre and is about a third of the radius
                 // across.
-                g.FillEllipse(Brushes.White, b.X - b.Radius * 0.35f, b.Y - b.Radius * 0.4f, b.Radius * 0.35f, b.Radius * 0.35f);
+                g.FillEllipse(Brushes.White, b.x - b.radius * 0.35f, b.y - b.radius * 0.4f, b.radius * 0.35f, b.radius * 0.35f);
             }
 
             // Jellyfish - a pulsing dome with trailing tendrils.
@@ -271,22 +271,22 @@ namespace DaldeLia.DreamDrift
                 float pulse = 1 + 0.13f * (float)Math.Sin(k.phase * 3);
                 float w = 26 * k.size * pulse;
                 using (SolidBrush dome = new SolidBrush(DrawingHelpers.WithAlpha(Color.FromArgb(255, 170, 220), 66)))
-                    g.FillEllipse(dome, k.X - w, k.Y - w * 0.8f, w * 2, w * 1.2f);
+                    g.FillEllipse(dome, k.x - w, k.y - w * 0.8f, w * 2, w * 1.2f);
                 using (SolidBrush dome2 = new SolidBrush(DrawingHelpers.WithAlpha(Color.FromArgb(255, 215, 245), 46)))
-                    g.FillEllipse(dome2, k.X - w * 0.55f, k.Y - w * 0.5f, w * 1.1f, w * 0.7f);
+                    g.FillEllipse(dome2, k.x - w * 0.55f, k.y - w * 0.5f, w * 1.1f, w * 0.7f);
                 using (Pen tendril = new Pen(DrawingHelpers.WithAlpha(Color.FromArgb(255, 180, 225), 85), 2f))
                 {
                     for (int t = 0; t < 5; t++)
                     {
                         // Five tendrils evenly spaced across the dome, their sway growing toward
                         // the free end.
-                        float startX = k.X - w * 0.7f + t * (w * 0.35f);
+                        float startX = k.x - w * 0.7f + t * (w * 0.35f);
                         PointF[] pts = new PointF[6];
                         for (int s = 0; s < 6; s++)
                         {
                             float seg = s / 5f;
                             pts[s] = new PointF(startX + (float)Math.Sin(k.phase * 2 + t * 1.7 + seg * 3) * 9 * seg,
-                                                k.Y + w * 0.4f + seg * 48 * k.size);
+                                                k.y + w * 0.4f + seg * 48 * k.size);
                         }
                         g.DrawCurve(tendril, pts);
                     }

@@ -314,7 +314,7 @@ namespace DaldeLia.DreamDrift
             public float legPhase;
             public float blinkT;
         }
-        struct Star { public float x, y, Twinkle; }
+        struct Star { public float x, y, twinkle; }
         struct Cloud { public float x, y, speed, scale, alpha; }
 
         static readonly Color[] Coats = new Color[] {
@@ -343,7 +343,7 @@ namespace DaldeLia.DreamDrift
             {
                 stars[i].x = (float)(rng.NextDouble() * w);
                 stars[i].y = (float)(rng.NextDouble() * h * 0.75);
-                stars[i].Twinkle = (float)(rng.NextDouble() * 6.28);
+                stars[i].twinkle = (float)(rng.NextDouble() * 6.28);
             }
             clouds = new Cloud[5];
             for (int i = 0; i < clouds.Length; i++)
@@ -395,7 +395,7 @@ namespace DaldeLia.DreamDrift
                 clouds[i].x += clouds[i].speed * dt;
                 if (clouds[i].x > W + 220) clouds[i].x = -220;
             }
-            for (int i = 0; i < stars.Length; i++) stars[i].Twinkle += dt * 1.7f;
+            for (int i = 0; i < stars.Length; i++) stars[i].twinkle += dt * 1.7f;
             aurPhase += dt * 0.28f;
         }
 
@@ -491,7 +491,7 @@ namespace DaldeLia.DreamDrift
             {
                 // Brightness runs from 0.10 to 1.0; only near the peak, above 0.93, does a star
                 // get a cross sparkle.
-                float a = 0.55f + 0.45f * (float)Math.Sin(stars[i].Twinkle);
+                float a = 0.55f + 0.45f * (float)Math.Sin(stars[i].twinkle);
                 int alpha = (int)(140 * a);
                 using (SolidBrush sb = new SolidBrush(DrawingHelpers.WithAlpha(Color.White, alpha)))
                     g.FillRectangle(sb, stars[i].x, stars[i].y, 2, 2);

@@ -15,7 +15,7 @@ namespace DaldeLia.DreamDrift
         /// X and Y lie in -1..1 around the screen centre; Depth runs from about 1 (far) down to
         /// 0.04 before a reset, and the screen position is that offset divided by Depth.
         /// </summary>
-        struct Star { public float X, Y, Depth, ScreenX, ScreenY; public Color tint; }
+        struct Star { public float X, Y, Depth, ScreenX, ScreenY; public Color Tint; }
         struct Nebula { public float X, Y, Radius, VelocityX, VelocityY; public Color TintColor; }
 
         Star[] stars;
@@ -54,7 +54,7 @@ namespace DaldeLia.DreamDrift
             // respawned star starts far away at 0.85..1.
             stars[i].Depth = anywhere ? (float)(0.25 + Rng.NextDouble() * 0.75) : (float)(0.85 + Rng.NextDouble() * 0.15);
             double r = Rng.NextDouble();
-            stars[i].tint = r < 0.7 ? Color.FromArgb(150, 160, 255)
+            stars[i].Tint = r < 0.7 ? Color.FromArgb(150, 160, 255)
                           : r < 0.85 ? Color.FromArgb(255, 210, 140)
                           : Color.FromArgb(140, 240, 255);
             Project(i);
@@ -152,7 +152,7 @@ namespace DaldeLia.DreamDrift
                 float psy = H / 2f + stars[i].Y * focal / z;
 
                 float near = 1f - stars[i].Depth;
-                Color c = DrawingHelpers.Lerp(stars[i].tint, Color.White, near * near);
+                Color c = DrawingHelpers.Lerp(stars[i].Tint, Color.White, near * near);
                 // Alpha runs from 90 for the farthest stars up to 255 as depth nears 0; the width
                 // gains a pixel at every half step of nearness.
                 int alpha = (int)(90 + 165 * near);
