@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.Drawing.Drawing2D;
 
 namespace DaldeLia.DreamDrift
 {
@@ -57,12 +56,9 @@ namespace DaldeLia.DreamDrift
             stars[i].Tint = r < 0.7 ? Color.FromArgb(150, 160, 255)
                           : r < 0.85 ? Color.FromArgb(255, 210, 140)
                           : Color.FromArgb(140, 240, 255);
-            Project(i);
             stars[i].ScreenX = ProjX(i);
             stars[i].ScreenY = ProjY(i);
         }
-
-        void Project(int i) { /* projection computed on the fly */ }
 
         float ProjX(int i)
         {
