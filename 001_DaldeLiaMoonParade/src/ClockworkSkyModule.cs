@@ -86,7 +86,7 @@ namespace DaldeLia.MoonParade {
                 for (int i = 0; i < teeth; i++) {
                     // The teeth are spaced 2π/24 apart and offset by moonAngle, so the whole ring
                     // turns at 0.12 rad/s.
-                    float ang = moonAngle + i * 3.1415927f * 2f / teeth;
+                    float ang = moonAngle + i * (float)Math.PI * 2f / teeth;
                     float tx = cx + (float)Math.Cos(ang) * (r * 1.12f);
                     float ty = cy + (float)Math.Sin(ang) * (r * 1.12f);
                     // Each tooth shape is axis-aligned and not rotated with ang; only its position

@@ -267,7 +267,7 @@ namespace DaldeLia.DreamDrift
 
             // water surface
             using (SolidBrush wb = new SolidBrush(Color.FromArgb(8, 10, 22)))
-                g.FillRectangle(wb, 0, (int)(H * 0.88f), W, H - (int)(H * 0.88f));
+                g.FillRectangle(wb, 0, (int)groundY, W, H - (int)groundY);
             // ripples
             for (int i = 0; i < ripples.Length; i++)
             {
